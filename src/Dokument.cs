@@ -92,10 +92,8 @@ namespace ePuapExtractor
                         catch (Exception)
                         {
                             // Fallback when the first write fails, for example on an overlong
-                            // name: keeps the first 10 characters plus the extension. A name
-                            // shorter than 10 characters throws here, which lands in the outer
-                            // catch and stops the remaining attachments.
-                            String skrocona_nazwa = z.Nazwa_pliku.Substring(0, 10) + " (skrocono)";
+                            // name: keeps at most the first 10 characters plus the extension.
+                            String skrocona_nazwa = z.Nazwa_pliku.Substring(0, Math.Min(10, z.Nazwa_pliku.Length)) + " (skrocono)";
                             File.WriteAllBytes(Sciezka_w_katalogu(folder_docelowy, skrocona_nazwa + Path.GetExtension(z.Nazwa_pliku)), Convert.FromBase64String(z.Dane_base64));
                         }
                     }
