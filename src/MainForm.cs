@@ -23,6 +23,7 @@ namespace ePuapExtractor
 
             ToolStripMenuItem aplikacja = new ToolStripMenuItem("Aplikacja");
             aplikacja.DropDownItems.Add("Otwórz...", null, (s, e) => Otworz());
+            aplikacja.DropDownItems.Add("Logi", null, (s, e) => MessageBox.Show(this, this.Logi.ToString(), "Logi"));
             MenuStrip menuStrip1 = new MenuStrip();
             menuStrip1.Items.Add(aplikacja);
 
@@ -32,6 +33,13 @@ namespace ePuapExtractor
             this.dataGridView1.Dock = DockStyle.Fill;
             this.dataGridView1.ReadOnly = true;
             this.dataGridView1.DataSource = this.dokumenty;
+            this.dataGridView1.CellDoubleClick += (s, e) =>
+            {
+                if (e.RowIndex >= 0)
+                {
+                    this.dokumenty[e.RowIndex].otworz_katalog_zalacznikow();
+                }
+            };
 
             this.Controls.Add(this.dataGridView1);
             this.Controls.Add(statusStrip1);
